@@ -2,12 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Windows.Data.Json;
 using Windows.Security.Credentials;
-using Windows.UI.Core;
-using Windows.UI.ViewManagement;
-using Windows.UI.Popups;
-using Windows.ApplicationModel.Core;
 using Windows.Security.Cryptography;
-using Windows.Storage;
 
 
 namespace CytaFen

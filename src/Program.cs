@@ -1,5 +1,4 @@
 using System;
-using Windows.UI;
 using CytaFen.Properties;
 
 namespace CytaFen

@@ -2,13 +2,10 @@ using CytaFen.Properties;
 using System;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using Windows.Storage;
-using Windows.UI.Popups;
 using Windows.Security.Credentials;
 using Windows.Security.Cryptography;
 using System.Security;
 using Windows.Data.Json;
-using Windows.UI.ViewManagement;
 namespace CytaFen
 {
     /// <summary>
