@@ -15,7 +15,7 @@ namespace CytaFen
                 {
                     if (i + 1 >= args.Length)
                         break;
-                    Account.Register(args[1]);
+                    Account.Register(args[i + 1]);
                     // Register runs asynchronously, so this wait keeps the process alive until
                     // HandleOutput prints and exits.
                     Console.ReadKey();
@@ -25,14 +25,14 @@ namespace CytaFen
                 {
                     if (i + 2 >= args.Length)
                         break;
-                    Account.Auth(args[1], args[2]);
+                    Account.Auth(args[i + 1], args[i + 2]);
                     Console.ReadKey();
                 }
                 if (String.Compare(args[i], "-get", true) == 0)
                 {
                     if (i + 1 >= args.Length)
                         break;
-					Account.GetKey(args[1]);
+					Account.GetKey(args[i + 1]);
                     Console.ReadKey();
                     return;
                 }

@@ -125,6 +125,9 @@ namespace CytaFen.Tests
             Assert.Equal("", Run("-register"));
             Assert.Equal("", Run("-auth", "alice"));
             Assert.Equal("", Run("-get"));
+
+            AssertStatus(RunJson("-x", "-REGISTER", "carol"), 0, "Successfully made key");
+            AssertStatus(RunJson("-get", "carol"), 0, "open user credentials successfully!");
         }
     }
 }
