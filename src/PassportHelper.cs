@@ -53,9 +53,9 @@ namespace CytaFen
                     errorMessage = "Successfully made key";
                     // publicKey is the Base64 form of the buffer exactly as RetrievePublicKey
                     // returns it.
-                    string PubKeyM = CryptographicBuffer.EncodeToBase64String(openKeyResult.Credential.RetrievePublicKey());
+                    string publicKey = CryptographicBuffer.EncodeToBase64String(openKeyResult.Credential.RetrievePublicKey());
 
-                    message.Add("publicKey", JsonValue.CreateStringValue(PubKeyM));
+                    message.Add("publicKey", JsonValue.CreateStringValue(publicKey));
                     break;
 
                 case KeyCredentialStatus.UserCanceled:
@@ -96,15 +96,15 @@ namespace CytaFen
             {
                 errorMessage = "open user credentials successfully!";
                 var userKey = openKeyResult.Credential;
-                string PubKeyM = CryptographicBuffer.EncodeToBase64String(userKey.RetrievePublicKey());
-                message.Add("publicKey", JsonValue.CreateStringValue(PubKeyM));
+                string publicKey = CryptographicBuffer.EncodeToBase64String(userKey.RetrievePublicKey());
+                message.Add("publicKey", JsonValue.CreateStringValue(publicKey));
                 var pub = userKey.RetrievePublicKey();
                 System.Security.Cryptography.SHA256 sha = new System.Security.Cryptography.SHA256Managed();
-                byte[] dpub;
-                CryptographicBuffer.CopyToByteArray(pub, out dpub);
+                byte[] publicKeyBytes;
+                CryptographicBuffer.CopyToByteArray(pub, out publicKeyBytes);
                 // EncodeToHexString yields lowercase hex, so ToUpper is what makes the value
                 // uppercase.
-                var pubsha = CryptographicBuffer.EncodeToHexString(CryptographicBuffer.CreateFromByteArray(sha.ComputeHash(dpub)));
+                var pubsha = CryptographicBuffer.EncodeToHexString(CryptographicBuffer.CreateFromByteArray(sha.ComputeHash(publicKeyBytes)));
                 message.Add("hashID", JsonValue.CreateStringValue(pubsha.ToUpper()));
                 
                 
@@ -149,9 +149,9 @@ namespace CytaFen
                     
                     var pub = userKey.RetrievePublicKey();
                     System.Security.Cryptography.SHA256 sha = new System.Security.Cryptography.SHA256Managed();
-                    byte[] dpub;
-                    CryptographicBuffer.CopyToByteArray(pub, out dpub);
-                    var pubsha = CryptographicBuffer.EncodeToHexString(CryptographicBuffer.CreateFromByteArray(sha.ComputeHash(dpub)));
+                    byte[] publicKeyBytes;
+                    CryptographicBuffer.CopyToByteArray(pub, out publicKeyBytes);
+                    var pubsha = CryptographicBuffer.EncodeToHexString(CryptographicBuffer.CreateFromByteArray(sha.ComputeHash(publicKeyBytes)));
                     message.Add("hashID", JsonValue.CreateStringValue(pubsha.ToUpper()));
 
 
