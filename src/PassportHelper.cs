@@ -77,7 +77,7 @@ namespace CytaFen
 
         public static async void RemovePassportAccountAsync(string username)
         {
-            var openKeyResult = await KeyCredentialManager.OpenAsync(username);
+            await KeyCredentialManager.OpenAsync(username);
             await KeyCredentialManager.DeleteAsync(username);
         }
 
@@ -160,7 +160,6 @@ namespace CytaFen
                 {
                     errorMessage = "User cancelled sign-in process.";
                 }
-                userKey = null;
             }
             else if (openKeyResult.Status == KeyCredentialStatus.NotFound)
             {
